@@ -96,6 +96,7 @@ namespace Cyneren.Nerdkill.Core
       Application.DoEvents();
       
       mInput.UpdateInputState();
+      mSound.Play(mResourcerer.GetSound(cStr.SoundId.NerdIn));
       // Blocks until the intro sound ends, which keeps the splash screen visible for its length.
       mSound.Wait(mResourcerer.GetSound(cStr.SoundId.NerdIn));
       

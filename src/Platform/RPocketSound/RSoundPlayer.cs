@@ -147,7 +147,7 @@ namespace Cyneren.Nerdkill.Platform.RPocketSound {
                 return true;
             }
 
-            addSound(reader);
+            addSound(reader, sound.IsAutoRepeat);
             return true;
         }
 
@@ -261,7 +261,7 @@ namespace Cyneren.Nerdkill.Platform.RPocketSound {
             return false;
         }
         
-        private void addSound(RISoundReader reader) {
+        private void addSound(RISoundReader reader, bool repeat) {
             lock (mPlayingSounds.SyncRoot) {
                 foreach (RSoundData sd in mPlayingSounds) {
                    if (sd.mReader == reader) {
@@ -269,6 +269,7 @@ namespace Cyneren.Nerdkill.Platform.RPocketSound {
                    }
                 }
                 RSoundData n = new RSoundData(reader);
+                n.mRepeat = repeat;
                 mPlayingSounds.Add(n);
                 
                 if (mMixerEvent != null) {
@@ -533,7 +534,7 @@ namespace Cyneren.Nerdkill.Platform.RPocketSound {
                     
                     // Finished clips loop or are removed; iterating backwards keeps RemoveAt safe.
                     if (sd.mOffset >= sd.mSize) {
-                        if (sd.mRepeat) {
+                        if (sd.mRepeat && !sd.mStop) {
                             sd.mOffset = 0;
                         } else {
                             mPlayingSounds.RemoveAt(i);
@@ -547,7 +548,7 @@ namespace Cyneren.Nerdkill.Platform.RPocketSound {
             if (usedBufferSize > 0) {
                 /* WAVEHDR dwBufferLength */
                 int* pWH = (int*)waveHdr;
-                *(pWH+2) = usedBufferSize;
+                *(pWH+1) = usedBufferSize;
                 /* WAVEHDR dwFlags */
                 *(pWH+4) &= ~1; // remove WHDR_DONE: 1 = Done bit 
             }
