@@ -112,8 +112,11 @@ namespace Cyneren.Nerdkill.Platform {
         /// Full screen drops the title bar, the border and the menu bar, as on the handheld.
         /// </summary>
         public void SetFullScreen(bool fullScreen) {
-            FormBorderStyle = fullScreen ? FormBorderStyle.None : FormBorderStyle.FixedSingle;
             Menu = fullScreen ? null : mMenuBar;
+            // Sized again once the menu bar is gone, before the border goes: under a window manager
+            // the window otherwise keeps the menu bar's height.
+            ClientSize = new Size(RConstants.WindowWidth, RConstants.WindowHeight);
+            FormBorderStyle = fullScreen ? FormBorderStyle.None : FormBorderStyle.FixedSingle;
             ClientSize = new Size(RConstants.WindowWidth, RConstants.WindowHeight);
         }
 
