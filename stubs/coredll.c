@@ -3,6 +3,7 @@
  * its length at the opened byte rate, and its bytes are appended to the file named by the
  * environment variable WAVEOUT_FILE when it is set. Built as libcoredll.so beside the program. */
 #define _GNU_SOURCE
+#include <errno.h>
 #include <stdint.h>
 #include <stdio.h>
 #include <stdlib.h>
@@ -76,7 +77,9 @@ int waveOutWrite(waveout_t *hwo, wavehdr_t *hdr, uint32_t size) {
     }
     uint64_t ns = (uint64_t)hdr->dwBufferLength * 1000000000u / hwo->byteRate;
     struct timespec t = { (time_t)(ns / 1000000000u), (long)(ns % 1000000000u) };
-    nanosleep(&t, NULL);
+    /* Mono's signals to its threads cut a sleep short: the rest is slept again. */
+    while (nanosleep(&t, &t) == -1 && errno == EINTR)
+        ;
     hdr->dwFlags |= WHDR_DONE;
     if (hwo->window != NULL)
         hwo->window(MM_WOM_DONE, hdr);

@@ -1,6 +1,8 @@
 using System;
+using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
+using System.Linq;
 using System.Threading;
 using System.Windows.Forms;
 using Cyneren.Nerdkill.Core;
@@ -24,6 +26,7 @@ namespace Cyneren.Nerdkill.Tests {
         public void Up(int x, int y) { OnMouseUp(new MouseEventArgs(MouseButtons.Left, 1, x, y, 0)); }
         public void Move(int x, int y) { OnMouseMove(new MouseEventArgs(MouseButtons.None, 0, x, y, 0)); }
         public void Click(int x, int y) { Down(x, y); Up(x, y); }
+        public void Leave() { OnMouseLeave(EventArgs.Empty); }
         public void LoseFocus() { OnDeactivate(EventArgs.Empty); }
         public void GetFocus() { OnActivated(EventArgs.Empty); }
         public void MenuClick(int item) { Menu.MenuItems[0].MenuItems[item].PerformClick(); }
@@ -94,16 +97,39 @@ namespace Cyneren.Nerdkill.Tests {
         }
 
         /// <summary>
-        /// The first pixel of the colour in the area, in window coordinates, or Point.Empty.
+        /// The pixels of the colour in the area, row by row, in window coordinates.
         /// </summary>
-        public Point Find(Color c, Rectangle area) {
+        public List<Point> Pixels(Color c, Rectangle area) {
+            List<Point> found = new List<Point>();
             using (Bitmap screen = Form.Screen()) {
                 for (int y = area.Top; y < area.Bottom; y++)
                     for (int x = area.Left; x < area.Right; x++)
                         if (screen.GetPixel(x, y).ToArgb() == c.ToArgb())
-                            return new Point(x, y);
+                            found.Add(new Point(x, y));
             }
-            return Point.Empty;
+            return found;
+        }
+
+        /// <summary>
+        /// The first pixel of the colour in the area, or Point.Empty.
+        /// </summary>
+        public Point Find(Color c, Rectangle area) {
+            return Pixels(c, area).FirstOrDefault();
+        }
+
+        /// <summary>
+        /// Whether the window shows something else after the frames.
+        /// </summary>
+        public bool Changes(int frames) {
+            using (Bitmap before = Form.Screen()) {
+                Frame(frames);
+                using (Bitmap after = Form.Screen())
+                    for (int y = 0; y < after.Height; y++)
+                        for (int x = 0; x < after.Width; x++)
+                            if (before.GetPixel(x, y) != after.GetPixel(x, y))
+                                return true;
+            }
+            return false;
         }
 
         /// <summary>

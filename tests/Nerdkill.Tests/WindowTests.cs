@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using System.Drawing;
 using System.Threading;
 using System.Windows.Forms;
@@ -15,35 +17,12 @@ namespace Cyneren.Nerdkill.Tests {
         static readonly Rectangle View = new Rectangle(0, 0, 240, 220);
         static readonly Rectangle Panel = new Rectangle(0, 220, 240, 48);
 
-        static bool Same(Bitmap a, Bitmap b) {
-            for (int y = 0; y < a.Height; y++)
-                for (int x = 0; x < a.Width; x++)
-                    if (a.GetPixel(x, y) != b.GetPixel(x, y))
-                        return false;
-            return true;
-        }
-
-        static int Count(Game g, Color c, Rectangle area) {
-            int n = 0;
-            using (Bitmap screen = g.Form.Screen())
-                for (int y = area.Top; y < area.Bottom; y++)
-                    for (int x = area.Left; x < area.Right; x++)
-                        if (screen.GetPixel(x, y).ToArgb() == c.ToArgb())
-                            n++;
-            return n;
-        }
-
         /// <summary>
         /// The top-left corner of all the pixels of the colour in the area.
         /// </summary>
         static Point Corner(Game g, Color c, Rectangle area) {
-            Point corner = new Point(int.MaxValue, int.MaxValue);
-            using (Bitmap screen = g.Form.Screen())
-                for (int y = area.Top; y < area.Bottom; y++)
-                    for (int x = area.Left; x < area.Right; x++)
-                        if (screen.GetPixel(x, y).ToArgb() == c.ToArgb())
-                            corner = new Point(Math.Min(corner.X, x), Math.Min(corner.Y, y));
-            return corner;
+            List<Point> pixels = g.Pixels(c, area);
+            return new Point(pixels.Min(p => p.X), pixels.Min(p => p.Y));
         }
 
         [Fact]
@@ -62,14 +41,10 @@ namespace Cyneren.Nerdkill.Tests {
                 Assert.Equal("40 nerds left", g.Title);
                 g.FindNerd();
                 Assert.Equal(new Point(0, 220), g.Find(g.ColorOf(Sp.WeaponGun, 1), Panel));
-                Assert.Equal(7 * 24 * 24, Count(g, g.ColorOf(Sp.WeaponGun, 0), Panel));
+                Assert.Equal(7 * 24 * 24, g.Pixels(g.ColorOf(Sp.WeaponGun, 0), Panel).Count);
                 Assert.Equal(new Point(209, 242), Corner(g, g.ColorOf(Sp.NerdFinderBack), Panel));
                 Assert.False(g.Find(g.ColorOf(Sp.NerdFinderPoint), Panel).IsEmpty);
-                using (Bitmap before = g.Form.Screen()) {
-                    g.Frame();
-                    using (Bitmap after = g.Form.Screen())
-                        Assert.False(Same(before, after), "the nerds stand still");
-                }
+                Assert.True(g.Changes(1), "the nerds stand still");
             }
         }
 
@@ -211,22 +186,6 @@ namespace Cyneren.Nerdkill.Tests {
         }
 
         [Fact]
-        public void ScrollByMouseAtTheBorderAndByArrowsAndTheFinderFollows() {
-            using (Game g = new Game()) {
-                g.Start();
-                g.Form.Press(Keys.Right);
-                g.Form.Press(Keys.Right);
-                g.Form.Press(Keys.Down);
-                g.Frame();
-                Assert.Equal(new Point(20, 10), g.Form.GetScreenScroll(RConstants.ScreenId.GameScreen));
-                g.Form.Move(235, 210);
-                g.Frame();
-                Assert.Equal(new Point(30, 20), g.Form.GetScreenScroll(RConstants.ScreenId.GameScreen));
-                Assert.Equal(new Point(210, 243), Corner(g, g.ColorOf(Sp.NerdFinderBack), Panel));
-            }
-        }
-
-        [Fact]
         public void MenuGridPicksTheWeaponUnderTheClick() {
             using (Game g = new Game()) {
                 g.Start();
@@ -246,13 +205,23 @@ namespace Cyneren.Nerdkill.Tests {
         }
 
         [Fact]
-        public void ScrollStaysWithinTheField() {
+        public void ScrollByArrowsAndMouseAtTheBorderWithinTheFieldAndTheFinderFollows() {
             using (Game g = new Game()) {
                 g.Start();
                 g.Form.Press(Keys.Left);
                 g.Form.Press(Keys.Up);
                 g.Frame();
                 Assert.Equal(new Point(0, 0), g.Form.GetScreenScroll(RConstants.ScreenId.GameScreen));
+                g.Form.Press(Keys.Right);
+                g.Form.Press(Keys.Right);
+                g.Form.Press(Keys.Down);
+                g.Frame();
+                Assert.Equal(new Point(20, 10), g.Form.GetScreenScroll(RConstants.ScreenId.GameScreen));
+                g.Form.Move(235, 210);
+                g.Frame();
+                Assert.Equal(new Point(30, 20), g.Form.GetScreenScroll(RConstants.ScreenId.GameScreen));
+                Assert.Equal(new Point(210, 243), Corner(g, g.ColorOf(Sp.NerdFinderBack), Panel));
+                g.Form.Leave();
                 for (int i = 0; i < 30; i++) {
                     g.Form.Press(Keys.Right);
                     g.Form.Press(Keys.Down);
@@ -272,18 +241,14 @@ namespace Cyneren.Nerdkill.Tests {
                 g.Start();
                 g.Frame();
                 Color field = g.ColorOf(Sp.MainBackground);
-                Assert.NotEqual(0, Count(g, field, View));
+                Assert.NotEmpty(g.Pixels(field, View));
                 g.Form.Press(Keys.P);
                 g.Frame();
-                Assert.Equal(0, Count(g, field, View));
-                using (Bitmap before = g.Form.Screen()) {
-                    g.Frame(2);
-                    using (Bitmap after = g.Form.Screen())
-                        Assert.True(Same(before, after));
-                }
+                Assert.Empty(g.Pixels(field, View));
+                Assert.False(g.Changes(2));
                 g.Form.Press(Keys.Pause);
                 g.Frame();
-                Assert.NotEqual(0, Count(g, field, View));
+                Assert.NotEmpty(g.Pixels(field, View));
             }
         }
 
@@ -338,17 +303,9 @@ namespace Cyneren.Nerdkill.Tests {
                 g.Frame();
                 g.Form.LoseFocus();
                 Assert.True(g.Form.FocusLost);
-                using (Bitmap before = g.Form.Screen()) {
-                    g.Frame(2);
-                    using (Bitmap after = g.Form.Screen())
-                        Assert.True(Same(before, after));
-                }
+                Assert.False(g.Changes(2));
                 g.Form.GetFocus();
-                using (Bitmap before = g.Form.Screen()) {
-                    g.Frame();
-                    using (Bitmap after = g.Form.Screen())
-                        Assert.False(Same(before, after));
-                }
+                Assert.True(g.Changes(1));
             }
         }
 
