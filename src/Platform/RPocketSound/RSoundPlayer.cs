@@ -532,7 +532,8 @@ namespace Cyneren.Nerdkill.Platform.RPocketSound {
                         }
                     }
                     
-                    // Finished clips loop or are removed; iterating backwards keeps RemoveAt safe.
+                    // Finished clips loop, unless stopped, or are removed; iterating backwards keeps RemoveAt
+                    // safe.
                     if (sd.mOffset >= sd.mSize) {
                         if (sd.mRepeat && !sd.mStop) {
                             sd.mOffset = 0;
