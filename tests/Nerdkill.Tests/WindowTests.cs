@@ -25,6 +25,17 @@ namespace Cyneren.Nerdkill.Tests {
             return new Point(pixels.Min(p => p.X), pixels.Min(p => p.Y));
         }
 
+        /// <summary>
+        /// A started game that has taken the key in a frame.
+        /// </summary>
+        static Game StartedWith(Keys key) {
+            Game g = new Game();
+            g.Start();
+            g.Form.Press(key);
+            g.Frame();
+            return g;
+        }
+
         [Fact]
         public void StartShowsSplashThenFieldWithNerdsMenuAndFinder() {
             using (Game g = new Game()) {
@@ -50,10 +61,7 @@ namespace Cyneren.Nerdkill.Tests {
 
         [Fact]
         public void GunKillsTheNerdClicked() {
-            using (Game g = new Game()) {
-                g.Start();
-                g.Form.Press(Keys.D7);
-                g.Frame();
+            using (Game g = StartedWith(Keys.D7)) {
                 g.Form.Click(12, 220 + 12);
                 g.Frame();
                 Point nerd = g.FindNerd();
@@ -69,10 +77,7 @@ namespace Cyneren.Nerdkill.Tests {
 
         [Fact]
         public void UziFiresWhileTheButtonIsHeld() {
-            using (Game g = new Game()) {
-                g.Start();
-                g.Form.Press(Keys.U);
-                g.Frame();
+            using (Game g = StartedWith(Keys.U)) {
                 Point nerd = g.FindNerd();
                 g.Form.Down(nerd.X, nerd.Y);
                 g.Frame();
@@ -91,10 +96,7 @@ namespace Cyneren.Nerdkill.Tests {
 
         [Fact]
         public void MinesGoOffUnderANerdAndSetOffTheOthers() {
-            using (Game g = new Game()) {
-                g.Start();
-                g.Form.Press(Keys.C);
-                g.Frame();
+            using (Game g = StartedWith(Keys.C)) {
                 Point nerd = g.FindNerd();
                 // Mines around the nerd's feet, wherever it steps next.
                 for (int dx = -12; dx <= 12; dx += 12)
@@ -110,10 +112,7 @@ namespace Cyneren.Nerdkill.Tests {
 
         [Fact]
         public void ElectricBurnsTheNerdClickedDown() {
-            using (Game g = new Game()) {
-                g.Start();
-                g.Form.Press(Keys.R);
-                g.Frame();
+            using (Game g = StartedWith(Keys.R)) {
                 Point nerd = g.FindNerd();
                 g.Form.Click(nerd.X, nerd.Y);
                 g.Frame();
@@ -126,10 +125,7 @@ namespace Cyneren.Nerdkill.Tests {
 
         [Fact]
         public void BulldozerDrivesRightAndKillsWhatItMeets() {
-            using (Game g = new Game()) {
-                g.Start();
-                g.Form.Press(Keys.E);
-                g.Frame();
+            using (Game g = StartedWith(Keys.E)) {
                 Point nerd = g.FindNerd();
                 // Bulldozers whose blades meet the nerd's feet, wherever it steps next.
                 for (int dy = -12; dy <= 12; dy += 12)
@@ -173,10 +169,7 @@ namespace Cyneren.Nerdkill.Tests {
 
         [Fact]
         public void DynamiteKillsAroundTheClick() {
-            using (Game g = new Game()) {
-                g.Start();
-                g.Form.Press(Keys.D);
-                g.Frame();
+            using (Game g = StartedWith(Keys.D)) {
                 Point nerd = g.FindNerd();
                 g.Form.Click(nerd.X, nerd.Y);
                 g.Frame();
@@ -254,10 +247,7 @@ namespace Cyneren.Nerdkill.Tests {
 
         [Fact]
         public void MenuRestartsTurnsSoundOffAndOnAndGoesFullScreen() {
-            using (Game g = new Game()) {
-                g.Start();
-                g.Form.Press(Keys.D);
-                g.Frame();
+            using (Game g = StartedWith(Keys.D)) {
                 Point nerd = g.FindNerd();
                 g.Form.Click(nerd.X, nerd.Y);
                 g.Frame();
@@ -317,10 +307,7 @@ namespace Cyneren.Nerdkill.Tests {
                 g.Frame();
                 Assert.False(g.Process.IsRunning);
             }
-            using (Game g = new Game()) {
-                g.Start();
-                g.Form.Press(Keys.Escape);
-                g.Frame();
+            using (Game g = StartedWith(Keys.Escape)) {
                 Assert.False(g.Process.IsRunning);
             }
             using (Game g = new Game()) {
