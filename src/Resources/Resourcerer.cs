@@ -153,8 +153,6 @@ namespace Cyneren.Nerdkill.Resources
         if (sprite != null)
           disposeBitmap(sprite);
       }
-      mSounds = new RSound[mSounds.GetLength(0), mSounds.GetLength(1)];
-      mSprites = new RSprite[mSprites.GetLength(0), mSprites.GetLength(1)];
     }
 
     #endregion
