@@ -186,24 +186,30 @@ namespace Cyneren.Nerdkill.Platform {
         #region window events
         protected override void OnPaint(PaintEventArgs e) {
             Rectangle window = new Rectangle(0, 0, RConstants.WindowWidth, RConstants.WindowHeight);
-            RSprite splash = (mContext == null) ? null : mContext.Resources.GetSprite(RConstants.SpriteId.SplashScreen);
             if (!mSplash) {
                 e.Graphics.DrawImage(mFrame, window);
-            } else if (splash != null) {
+                if (mPauseScreen) {
+                    paintPauseScreen(e.Graphics);
+                }
+                return;
+            }
+            RSprite splash = (mContext == null) ? null : mContext.Resources.GetSprite(RConstants.SpriteId.SplashScreen);
+            if (splash != null) {
                 e.Graphics.DrawImage((Image)splash.SpriteData, window,
                     splash.Origin.X, splash.Origin.Y, splash.Size.Width, splash.Size.Height, GraphicsUnit.Pixel);
             } else {
                 e.Graphics.FillRectangle(Brushes.Black, window);
             }
-            if (mPauseScreen && !mSplash) {
-                Rectangle view = new Rectangle(0, 0, kViewWidth, kViewHeight);
-                using (Brush shade = new SolidBrush(Color.FromArgb(160, Color.Black))) {
-                    e.Graphics.FillRectangle(shade, view);
-                }
-                StringFormat centered = new StringFormat();
+        }
+
+        private void paintPauseScreen(Graphics g) {
+            Rectangle view = new Rectangle(0, 0, kViewWidth, kViewHeight);
+            using (Brush shade = new SolidBrush(Color.FromArgb(160, Color.Black)))
+            using (StringFormat centered = new StringFormat()) {
+                g.FillRectangle(shade, view);
                 centered.Alignment = StringAlignment.Center;
                 centered.LineAlignment = StringAlignment.Center;
-                e.Graphics.DrawString("Pause", Font, Brushes.White, view, centered);
+                g.DrawString("Pause", Font, Brushes.White, view, centered);
             }
         }
 
