@@ -533,13 +533,13 @@ namespace Cyneren.Nerdkill.Gameplay
 
 						// Decrease move speed
 						v -= 1.0;
+						n.Speed = v;
 
 						// Check the screen boundaries
 						if (x >= 0 && y >= 0 && 
 							x < 464 &&
 							y < 344)
 						{
-							n.Speed = v;
 							n.Direction = dir;
 							n.SetPosition(x, y);
 						}
@@ -1138,7 +1138,7 @@ namespace Cyneren.Nerdkill.Gameplay
 
 			// Draw dead nerds
 			foreach(RNerd n in mNerdTable) {
-				if (!n.IsAlive) {
+				if (!n.IsAlive && n.Visible) {
 					s = mContext.Resources.GetSprite(n.DeadSpriteId);
 					mContext.Render2D.DrawSprite(
 						RConstants.ScreenId.GameScreen, s, n.Position.X, n.Position.Y);

@@ -1,10 +1,13 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using System.Drawing;
 using System.Threading;
 using System.Windows.Forms;
 using Cyneren.Nerdkill.Engine;
+using Cyneren.Nerdkill.Gameplay;
 using Xunit;
 using Sp = Cyneren.Nerdkill.Engine.RConstants.SpriteId;
 
@@ -72,6 +75,14 @@ namespace Cyneren.Nerdkill.Tests {
                 Assert.False(g.Find(g.ColorOf(Sp.NerdDeadNormal), View).IsEmpty);
                 Thread.Sleep(400);
                 Assert.True(g.Played > played, "no shot was heard");
+
+                // A minute after its death the body is gone.
+                FieldInfo nerds = typeof(RGameNerdkill).GetField("mNerdTable", BindingFlags.NonPublic | BindingFlags.Instance);
+                foreach (RNerd n in (ArrayList)nerds.GetValue(g.Process))
+                    if (!n.IsAlive)
+                        n.DeadTick = DateTime.Now.Ticks - 60 * TimeSpan.TicksPerSecond;
+                g.Frame();
+                Assert.True(g.Find(g.ColorOf(Sp.NerdDeadNormal), View).IsEmpty);
             }
         }
 
