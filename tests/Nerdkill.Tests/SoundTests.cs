@@ -3,6 +3,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Threading;
+using System.Threading.Tasks;
 using Cyneren.Nerdkill.Engine;
 using Cyneren.Nerdkill.Platform.RPocketSound;
 using Xunit;
@@ -123,22 +124,42 @@ namespace Cyneren.Nerdkill.Tests {
         }
 
         [Theory]
-        [InlineData(false)]
-        [InlineData(true)]
-        public void PlayingAClipAgainLeavesItOrStopsIt(bool restart) {
+        [InlineData(false, false)]
+        [InlineData(true, false)]
+        [InlineData(false, true)]
+        public void PlayingAClipAgainLeavesItOrStartsItAgain(bool restart, bool stopFirst) {
             byte[] samples = Samples(8000, i => i * 3);
             RSound clip = Clip(samples);
             mPlayer.Play(clip);
             Thread.Sleep(50);
+            if (stopFirst) {
+                mPlayer.Stop(clip);
+            }
             mPlayer.Play(clip, restart);
             mPlayer.Wait(clip);
             byte[] played = Played();
-            if (restart) {
-                Assert.InRange(played.Length, 1, samples.Length - 1);
-                Assert.Equal(samples.Take(played.Length), played);
+            int cut = played.Length - samples.Length;
+            Assert.Equal(samples, played.Skip(cut));
+            if (restart || stopFirst) {
+                Assert.InRange(cut, 1, samples.Length - 1);
+                Assert.Equal(samples.Take(cut), played.Take(cut));
             } else {
-                Assert.Equal(samples, played);
+                Assert.Equal(0, cut);
             }
+        }
+
+        [Fact]
+        public void ClipCutShortPlaysWhatCanBeReadAndEnds() {
+            byte[] samples = Samples(3000, i => i * 5);
+            byte[] wav = Wav(samples);
+            // The data chunk claims 2000 bytes more than the stream holds.
+            BitConverter.GetBytes(5000).CopyTo(wav, 40);
+            RSound clip = new RSound(RConstants.SoundId.Gun, false, mPlayer.CreateBuffer(new MemoryStream(wav)));
+            mPlayer.Play(clip);
+            Assert.True(Task.Run(() => mPlayer.Wait(clip)).Wait(3000), "the clip never ends");
+            byte[] played = Played();
+            Assert.NotEmpty(played);
+            Assert.Equal(samples.Take(played.Length), played);
         }
 
         [Fact]

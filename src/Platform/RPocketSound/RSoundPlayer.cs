@@ -138,13 +138,13 @@ namespace Cyneren.Nerdkill.Platform.RPocketSound {
 
             RISoundReader reader = sound.SoundData as RISoundReader;
 
-            // A clip already playing is never layered over itself; with restart it is only
-            // stopped, not started again.
+            // A clip already playing is never layered over itself; with restart it is stopped and
+            // started again from the beginning.
             if (isPlaying(reader)) {
-                if (restart) {
-                    stopSound(reader);
+                if (!restart) {
+                    return true;
                 }
-                return true;
+                stopSound(reader);
             }
 
             addSound(reader, sound.IsAutoRepeat);
@@ -203,7 +203,11 @@ namespace Cyneren.Nerdkill.Platform.RPocketSound {
 
         private void stopPlayback() {
             if (mWaveOutHandle != IntPtr.Zero) {
+                // The mixer must not hand the returned buffers back to the driver; they come back
+                // as window messages, which are pumped here so they reach the free queue.
+                mMixerQuit = true;
                 RWaveOut.waveOutReset(mWaveOutHandle);
+                Application.DoEvents();
             }
         }
 
@@ -253,7 +257,7 @@ namespace Cyneren.Nerdkill.Platform.RPocketSound {
         private bool isPlaying(RISoundReader reader) {
             lock (mPlayingSounds.SyncRoot) {
                 foreach (RSoundData sd in mPlayingSounds) {
-                   if (sd.mReader == reader) {
+                   if (sd.mReader == reader && !sd.mStop) {
                        return true;
                    }
                 }
@@ -264,7 +268,7 @@ namespace Cyneren.Nerdkill.Platform.RPocketSound {
         private void addSound(RISoundReader reader, bool repeat) {
             lock (mPlayingSounds.SyncRoot) {
                 foreach (RSoundData sd in mPlayingSounds) {
-                   if (sd.mReader == reader) {
+                   if (sd.mReader == reader && !sd.mStop) {
                        return;
                    }
                 }
@@ -529,6 +533,9 @@ namespace Cyneren.Nerdkill.Platform.RPocketSound {
                             }
                             sd.mOffset += len;
                             isFirst = false;
+                        } else {
+                            // A clip that cannot be read any further is dropped.
+                            sd.Stop();
                         }
                     }
                     

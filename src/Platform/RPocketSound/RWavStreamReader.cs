@@ -92,7 +92,7 @@ namespace Cyneren.Nerdkill.Platform.RPocketSound {
 
         /// <summary>
         /// Seeks on every call because offsets are relative to the sample data; a short read or an
-        /// exception returns false, and then the mixer does not advance the clip.
+        /// exception returns false, and then the mixer drops the clip.
         /// </summary>
         public bool Read(byte[] destination, int byte_offset, int byte_size) {
             if (mStream != null) {
