@@ -319,18 +319,19 @@ namespace Cyneren.Nerdkill.Gameplay
 		public void initNerds()
 		{
 			// Fixed count of 40; mNbNerds is recomputed from the live nerds on every render.
-			mNbNerds = 40;
+			mNbNerds = RGameConstants.NbNerds;
 
 			mNerdTable = new ArrayList(mNbNerds);
 
 			for(int index = 0; index < mNbNerds; index++) {
 				// Using width/height correction of 16,16 to avoid displaying
 				// nerd at bottom right even when not moving
-				int startX = mRandom.Next(16, 464); 
-				int startY = mRandom.Next(16, 344);
+				int startX = mRandom.Next(RGameConstants.NerdMinPosX, RGameConstants.NerdMaxPosX); 
+				int startY = mRandom.Next(RGameConstants.NerdMinPosY, RGameConstants.NerdMaxPosY);
 
 				// speed within [4,12[
-				double startV = 4.0 + 8.0 * mRandom.NextDouble();
+				double startV = RGameConstants.MaxSpeedBase +
+					RGameConstants.MaxSpeedDelta * mRandom.NextDouble();
 
 				// direction within [0,2PI[
 				double startDir = 2.0 * Math.PI * mRandom.NextDouble();
@@ -426,7 +427,8 @@ namespace Cyneren.Nerdkill.Gameplay
 		private void moveNerds()
 		{
 			// Random density: nerds faster than this slow down.
-			double density = 4.0 + 8.0 * mRandom.NextDouble();
+			double density = RGameConstants.MaxSpeedBase +
+				RGameConstants.MaxSpeedDelta * mRandom.NextDouble();
 
 			double v, dir;
 			int x, y;
@@ -461,8 +463,8 @@ namespace Cyneren.Nerdkill.Gameplay
 						// A nerd over the threshold loses 1 per frame; a nerd below 1 gains 3, so
 						// a scared or slowed nerd never stays stuck.
 						v -= 1.0;  n.Speed = (v < 0.0) ? 0.0 : v;
-					} else if (v < 1.0) {
-						v += 3.0;  n.Speed = (v < 0.0) ? 0.0 : v;
+					} else if (v < RGameConstants.LowSpeedLimit) {
+						v += RGameConstants.LowSpeedBump;  n.Speed = (v < 0.0) ? 0.0 : v;
 					}
 
 					if (v > 0) {
@@ -475,14 +477,14 @@ namespace Cyneren.Nerdkill.Gameplay
 
 						// Check the screen boundaries
 						if (x < 0 || y < 0 ||
-							x >= 464 ||
-							y >= 344)
+							x >= RGameConstants.NerdMaxPosX ||
+							y >= RGameConstants.NerdMaxPosY)
 						{
 							// Collision detected: bounce off the border
-							if (x < 0 || x >= 464) {
+							if (x < 0 || x >= RGameConstants.NerdMaxPosX) {
 								cos = -cos;
 							}
-							if (y < 0 || y >= 344) {
+							if (y < 0 || y >= RGameConstants.NerdMaxPosY) {
 								sin = -sin;
 							}
 
@@ -537,8 +539,8 @@ namespace Cyneren.Nerdkill.Gameplay
 
 						// Check the screen boundaries
 						if (x >= 0 && y >= 0 && 
-							x < 464 &&
-							y < 344)
+							x < RGameConstants.NerdMaxPosX &&
+							y < RGameConstants.NerdMaxPosY)
 						{
 							n.Direction = dir;
 							n.SetPosition(x, y);
@@ -555,7 +557,7 @@ namespace Cyneren.Nerdkill.Gameplay
 						} else {
 							// Get the number of seconds the actor is dead
 							// 1 second = 10'000'000 ticks
-							long tick = (DateTime.Now.Ticks - n.DeadTick) / 10000000;
+							long tick = (DateTime.Now.Ticks - n.DeadTick) / TimeSpan.TicksPerSecond;
 
 							if (n.IsExploded) {
 								// Exploded sprite displays shadow after 10 sec
@@ -649,8 +651,8 @@ namespace Cyneren.Nerdkill.Gameplay
 				}
 
 				// Nerd is killed if it's within blast radius
-				int x = m.Position.X + 8;
-				int y = m.Position.Y + 8;
+				int x = m.Position.X + RGameConstants.MineWidth / 2;
+				int y = m.Position.Y + RGameConstants.MineHeight / 2;
 				
 				foreach(RNerd n in mNerdTable) {
 					if (!n.Visible || !n.IsAlive)
@@ -842,8 +844,8 @@ namespace Cyneren.Nerdkill.Gameplay
 			mShootPos = pos;
 
 			// Mouse clicked at the mine center
-			pos.X -= 8;
-			pos.Y -= 8;
+			pos.X -= RGameConstants.MineWidth / 2;
+			pos.Y -= RGameConstants.MineHeight / 2;
 
 			mMineTable.Add(new RMine(pos));
 		}
@@ -854,11 +856,11 @@ namespace Cyneren.Nerdkill.Gameplay
 			mShootPos = pos;
 
 			// Mouse clicked at the center of the bulldozer
-			pos.X -= 16;
-			pos.Y -= 16;
+			pos.X -= RGameConstants.BulldozerWidth / 2;
+			pos.Y -= RGameConstants.BulldozerHeight / 2;
 
 			// From left to right
-			mBullTable.Add(new RBulldozer(pos, new Point(480, pos.Y)));
+			mBullTable.Add(new RBulldozer(pos, new Point(RConstants.BackWidth, pos.Y)));
 		}
 
 		private void addCokeCan(Point pos)
@@ -867,14 +869,14 @@ namespace Cyneren.Nerdkill.Gameplay
 			mShootPos = pos;
 
 			// Mouse clicked at the center of the can
-			pos.X -= 16;
-			pos.Y -= 16;
+			pos.X -= RGameConstants.CokeCanWidth / 2;
+			pos.Y -= RGameConstants.CokeCanHeight / 2;
 
 			Point end = pos;
 			end.X = pos.X; // same X as the start (ie goes downward)
 			// The end row is between the click and row 360; Max keeps the range valid if the click
 			// is below 360, and then the end equals the start row.
-			end.Y = mRandom.Next(pos.Y, Math.Max(pos.Y, 360));
+			end.Y = mRandom.Next(pos.Y, Math.Max(pos.Y, RConstants.BackHeight));
 
 			mCokeTable.Add(new RCokeCan(pos, end));				
 		}
@@ -933,17 +935,17 @@ namespace Cyneren.Nerdkill.Gameplay
 				int v = p.Y;
 
 				// Adjust horz position
-				if (x < 16) {
-					u -= 10;
+				if (x < RGameConstants.ScrollArea) {
+					u -= RGameConstants.ScrollIncr;
 				}
-				if (y < 16) {
-					v -= 10;
+				if (y < RGameConstants.ScrollArea) {
+					v -= RGameConstants.ScrollIncr;
 				}
 				if (x > 224) {
-					u += 10;
+					u += RGameConstants.ScrollIncr;
 				}
 				if (y > 204) {
-					v += 10;
+					v += RGameConstants.ScrollIncr;
 				}
 
 				// Clip position to game screen bounds
@@ -968,8 +970,10 @@ namespace Cyneren.Nerdkill.Gameplay
 				Point p = mContext.Render2D.GetScreenScroll(RConstants.ScreenId.GameScreen);
 
 				// Set a fixed scroll step of 10 px
-				int x = (relativePos.X < 0) ? -10 : (relativePos.X > 0) ? 10 : 0;
-				int y = (relativePos.Y < 0) ? -10 : (relativePos.Y > 0) ? 10 : 0;
+				int x = (relativePos.X < 0) ? -RGameConstants.ScrollIncr :
+					(relativePos.X > 0) ? RGameConstants.ScrollIncr : 0;
+				int y = (relativePos.Y < 0) ? -RGameConstants.ScrollIncr :
+					(relativePos.Y > 0) ? RGameConstants.ScrollIncr : 0;
 
 				// Initialize new scroll position with screen position
 				int u = p.X + x;
@@ -992,7 +996,7 @@ namespace Cyneren.Nerdkill.Gameplay
 			// not initialized: start timer
 			if (mFunTimerLimit == 0) {
 				mFunTimer = DateTime.Now;
-				mFunTimerLimit = mRandom.Next(20, 30);
+				mFunTimerLimit = mRandom.Next(RGameConstants.FunTimerMin, RGameConstants.FunTimerMax);
 				return;
 			}
 
@@ -1077,7 +1081,8 @@ namespace Cyneren.Nerdkill.Gameplay
 			mContext.Render2D.DrawSprite(
 				RConstants.ScreenId.MenuScreen,
 				mContext.Resources.GetSprite(RConstants.SpriteId.NerdFinderBack),
-				209 + pScreen.X / 20, 22 + pScreen.Y / 20);
+				RGameConstants.NerdFinderX + pScreen.X / RGameConstants.NerdFinderScaleX,
+				RGameConstants.NerdFinderY + pScreen.Y / RGameConstants.NerdFinderScaleY);
 			
 			// Draw all buttons, selected if clicked.
 			// Each RSprite contains two sprites: first one is normal, second one is selected
@@ -1195,7 +1200,8 @@ namespace Cyneren.Nerdkill.Gameplay
 					continue;
 
 				mNbNerds += 1;
-				drawOnScreenI.Add(new Point(n.Position.X / 20, n.Position.Y /20));
+				drawOnScreenI.Add(new Point(n.Position.X / RGameConstants.NerdFinderScaleX,
+					n.Position.Y / RGameConstants.NerdFinderScaleY));
 
 				// Dislay live nerds sprite
 				int sprite = mSpriteToggle;
@@ -1222,7 +1228,7 @@ namespace Cyneren.Nerdkill.Gameplay
 			// Draw nerd locations on the nerd finder
 			mContext.Render2D.DrawPoints(
 				RConstants.ScreenId.MenuScreen,
-				new Point(209, 22),
+				new Point(RGameConstants.NerdFinderX, RGameConstants.NerdFinderY),
 				drawOnScreenI,
 				mContext.Resources.GetSprite(RConstants.SpriteId.NerdFinderPoint));
 			
@@ -1261,7 +1267,7 @@ namespace Cyneren.Nerdkill.Gameplay
 			// The loop always ends because the history is reset once all ten bits are set, so at
 			// least one bit is clear on entry. A bit is added only after a sound is played.
 			do {
-				index = mRandom.Next(10);
+				index = mRandom.Next(RConstants.NbSoundDeadAh);
 				mask = 1 << index;
 			} while((mAhSoundVariant & mask) != 0);
 
@@ -1292,7 +1298,7 @@ namespace Cyneren.Nerdkill.Gameplay
 			// Ends for the same reason as the death sound: the history is cleared once all four
 			// bits are set, so some variant is always free.
 			do {
-				index = mRandom.Next(4);
+				index = mRandom.Next(RConstants.NbSoundFun);
 				mask = 1 << index;
 			} while((mFunSoundVariant & mask) != 0);
 

@@ -61,13 +61,13 @@ namespace Cyneren.Nerdkill.Gameplay {
         /// rather than a circle.
         /// </summary>
         public bool TriggerRange(int px, int py) {
-            int mx = mPosition.X + 8;
-            int my = mPosition.Y + 8;
+            int mx = mPosition.X + RGameConstants.MineWidth / 2;
+            int my = mPosition.Y + RGameConstants.MineHeight / 2;
 
-            return mx >= px - 64 &&
-                   mx <= px + 64 &&
-                   my >= py - 64 &&
-                   my <= py + 64;
+            return mx >= px - RGameConstants.MineRange &&
+                   mx <= px + RGameConstants.MineRange &&
+                   my >= py - RGameConstants.MineRange &&
+                   my <= py + RGameConstants.MineRange;
         }
 
 

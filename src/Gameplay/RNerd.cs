@@ -5,7 +5,7 @@ using Cyneren.Nerdkill.Engine;
 
 namespace Cyneren.Nerdkill.Gameplay {
     public sealed class RNerd {
-        private int mLife = 10;
+        private int mLife = RGameConstants.NerdInitialLife;
         private long mDeadTick = 0;
         private bool mVisible = true;
         private bool mIsElec = false;
@@ -111,7 +111,7 @@ namespace Cyneren.Nerdkill.Gameplay {
             int ny = mPosition.Y;
 
             return (x >= nx && y >= ny &&
-                    x < nx + 16 && y < ny + 16);
+                    x < nx + RGameConstants.NerdWidth && y < ny + RGameConstants.NerdHeight);
         }
 
         /// <summary>
@@ -124,27 +124,28 @@ namespace Cyneren.Nerdkill.Gameplay {
                 return;
             }
 
-            int nx = mPosition.X + 8;
-            int ny = mPosition.Y + 8;
+            int nx = mPosition.X + RGameConstants.NerdWidth / 2;
+            int ny = mPosition.Y + RGameConstants.NerdHeight / 2;
 
-            if (nx >= x - 96.0 &&
-                nx <= x + 96.0 &&
-                ny >= y - 96.0 &&
-                ny <= y + 96.0) {
+            if (nx >= x - RGameConstants.GunScareRange &&
+                nx <= x + RGameConstants.GunScareRange &&
+                ny >= y - RGameConstants.GunScareRange &&
+                ny <= y + RGameConstants.GunScareRange) {
                 
                 int cx = nx - x;
                 int cy = ny - y;
                 double d = Math.Sqrt(cx * cx + cy * cy);
                 
-                if (d < 72) {
-                    mSpeed = (int)((72-d) * 40.0 / 72);
+                if (d < RGameConstants.GunPanicRange) {
+                    mSpeed = (int)((RGameConstants.GunPanicRange - d) * RGameConstants.MaxSpeed /
+                                    RGameConstants.GunPanicRange);
                     
                 } else 
                 if (mSpeed <= 0) {
-                    mSpeed = 4.0;
+                    mSpeed = RGameConstants.GunScareSpeed;
                     
                 } else {
-                    mSpeed = Math.Min(mSpeed * 1.5, 40.0);
+                    mSpeed = Math.Min(mSpeed * RGameConstants.ScareAccel, RGameConstants.MaxSpeed);
                 }
                 // Direction points from the blast centre to the nerd, so it always moves away.
                 mDirection = Math.Atan2(cy, cx);
@@ -160,13 +161,13 @@ namespace Cyneren.Nerdkill.Gameplay {
                 return false;
             }
 
-            int nx = mPosition.X + 8;
-            int ny = mPosition.Y + 8;
+            int nx = mPosition.X + RGameConstants.NerdWidth / 2;
+            int ny = mPosition.Y + RGameConstants.NerdHeight / 2;
 
-            if (nx >= x - 96 && 
-                nx <= x + 96 && 
-                ny >= y - 96 && 
-                ny <= y + 96) {
+            if (nx >= x - RGameConstants.GunScareRange && 
+                nx <= x + RGameConstants.GunScareRange && 
+                ny >= y - RGameConstants.GunScareRange && 
+                ny <= y + RGameConstants.GunScareRange) {
 
                 mLife = 0;
                 mIsExploded = true;
@@ -175,13 +176,14 @@ namespace Cyneren.Nerdkill.Gameplay {
                 int cy = ny - y;
                 double d = Math.Sqrt(cx * cx + cy * cy);
 
-                if (d < 72) {
-                    mSpeed = (int)((72-d) * 40.0 / 72);
+                if (d < RGameConstants.GunPanicRange) {
+                    mSpeed = (int)((RGameConstants.GunPanicRange - d) * RGameConstants.MaxSpeed /
+                                    RGameConstants.GunPanicRange);
                 } else 
                 if (mSpeed <= 0) {
-                    mSpeed = 4.0;
+                    mSpeed = RGameConstants.GunScareSpeed;
                 } else {
-                    mSpeed = Math.Min(mSpeed * 1.5, 40.0);
+                    mSpeed = Math.Min(mSpeed * RGameConstants.ScareAccel, RGameConstants.MaxSpeed);
                 }
 
                 mDirection = Math.Atan2(cy, cx);
