@@ -57,10 +57,9 @@ namespace Cyneren.Nerdkill.Gameplay
       if (!nerd.Visible || !nerd.IsAlive || !mIsExploded)
         return false;
 
-      int x = mPosition.X;
-      int y = mPosition.Y;
       // Explosion is centred on the can: at (100,200) the centre is (116,216).
-      return nerd.Explode(x + RGameConstants.CokeCanWidth / 2, y + RGameConstants.CokeCanHeight / 2);
+      return nerd.Explode(mPosition.X + RGameConstants.CokeCanWidth / 2,
+                          mPosition.Y + RGameConstants.CokeCanHeight / 2);
     }
 
     #endregion

@@ -1204,7 +1204,6 @@ namespace Cyneren.Nerdkill.Gameplay
 					n.Position.Y / RGameConstants.NerdFinderScaleY));
 
 				// Dislay live nerds sprite
-				int sprite = mSpriteToggle;
 				RConstants.SpriteId index;
 				
 				if (n.IsElec) {
@@ -1220,7 +1219,7 @@ namespace Cyneren.Nerdkill.Gameplay
 				}
 							
 				// Get sprite with toggle
-				s = mContext.Resources.GetSprite(index, sprite);
+				s = mContext.Resources.GetSprite(index, mSpriteToggle);
 				mContext.Render2D.DrawSprite(
 					RConstants.ScreenId.GameScreen, s, n.Position.X, n.Position.Y);
 			}

@@ -95,8 +95,7 @@ namespace Cyneren.Nerdkill.Gameplay {
         /// An 8x8 box at the feet of the 16x16 sprite, offset 4 right and 8 down.
         /// </summary>
         public Rectangle WalkingHitRect() {
-            Rectangle r = new Rectangle(mPosition.X + 4, mPosition.Y + 8, 8, 8);
-            return r;
+            return new Rectangle(mPosition.X + 4, mPosition.Y + 8, 8, 8);
         }
 
         /// <summary>

@@ -364,13 +364,13 @@ namespace Cyneren.Nerdkill.Platform.RPocketSound {
             *ptr++ = 0;
             *ptr++ = 0;
             *ptr++ = 0;
-            RWaveOut.MMSYSERR mr = RWaveOut.waveOutPrepareHeader(mWaveOutHandle, hdr, RWaveOut.SizeofWAVEHDR);
+            RWaveOut.waveOutPrepareHeader(mWaveOutHandle, hdr, RWaveOut.SizeofWAVEHDR);
             return hdr;
         }
 
         private void freeWaveHdr(IntPtr hdr) {
             if (hdr != IntPtr.Zero) {
-                RWaveOut.MMSYSERR mr = RWaveOut.waveOutUnprepareHeader(mWaveOutHandle, hdr, RWaveOut.SizeofWAVEHDR);
+                RWaveOut.waveOutUnprepareHeader(mWaveOutHandle, hdr, RWaveOut.SizeofWAVEHDR);
                 RMemAlloc.LocalFree(hdr);
             }
         }
@@ -410,7 +410,7 @@ namespace Cyneren.Nerdkill.Platform.RPocketSound {
                     }
                     if (wave != IntPtr.Zero) {
                         if (mixBuffer(wave)) {
-                            RWaveOut.MMSYSERR mr = RWaveOut.waveOutWrite(mWaveOutHandle, wave, RWaveOut.SizeofWAVEHDR);
+                            RWaveOut.waveOutWrite(mWaveOutHandle, wave, RWaveOut.SizeofWAVEHDR);
                         } else {
                             lock (mWaveHdrFreeQueue.SyncRoot) {
                                 mWaveHdrFreeQueue.Enqueue(wave);
@@ -473,7 +473,7 @@ namespace Cyneren.Nerdkill.Platform.RPocketSound {
                                 
                                 // The first clip at 1:1 output format is copied word by word;
                                 // later clips are mixed on top of it.
-                                if (mSampleSize == 1 && isFirst != false) {
+                                if (mSampleSize == 1 && isFirst) {
                                     if (len > usedBufferSize) {
                                         usedBufferSize = len;
                                     }
@@ -558,7 +558,7 @@ namespace Cyneren.Nerdkill.Platform.RPocketSound {
                 int* pWH = (int*)waveHdr;
                 *(pWH+1) = usedBufferSize;
                 /* WAVEHDR dwFlags */
-                *(pWH+4) &= ~1; // remove WHDR_DONE: 1 = Done bit 
+                *(pWH+4) &= ~RWaveOut.WHDR_DONE;
             }
 
             return usedBufferSize > 0;
