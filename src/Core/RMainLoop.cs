@@ -28,8 +28,8 @@ namespace Cyneren.Nerdkill.Core
     
     IEngineProcess    mNerdProcess = null;
     IEngine2D         m2DWindow = null;
-    IEngineSound      mSoundDS = null;
-    IEngineInput      mInputDI = null;
+    IEngineSound      mSound = null;
+    IEngineInput      mInput = null;
     IEngineResources  mResourcerer = null;
     RCoreLoop         mCoreLoop = null;
 
@@ -73,8 +73,8 @@ namespace Cyneren.Nerdkill.Core
       m2DWindow    = new RMainForm();
       // Input and rendering come from the same form object, so that object is disposed twice
       // below, once as input and once as the window.
-      mInputDI     = (IEngineInput)m2DWindow;
-      mSoundDS     = new Rp.RSoundPlayer();
+      mInput       = (IEngineInput)m2DWindow;
+      mSound       = new Rp.RSoundPlayer();
       mCoreLoop    = new RCoreLoop();
       mResourcerer = new Resourcerer();
       return true;
@@ -87,15 +87,15 @@ namespace Cyneren.Nerdkill.Core
       // refers to it.
       mResourcerer.Dispose();
       mCoreLoop.Dispose();
-      mSoundDS.Dispose();
-      mInputDI.Dispose();
+      mSound.Dispose();
+      mInput.Dispose();
       m2DWindow.Dispose();
       mNerdProcess.Dispose();
       
       mResourcerer = null;
       mCoreLoop    = null;
-      mSoundDS     = null;
-      mInputDI     = null;
+      mSound       = null;
+      mInput       = null;
       m2DWindow    = null;
       mNerdProcess = null;
       return true;
@@ -107,8 +107,8 @@ namespace Cyneren.Nerdkill.Core
       // All five parts must be set here before Loop, which uses each of them without null checks.
       mCoreLoop.Process   = mNerdProcess;
       mCoreLoop.Render2D  = m2DWindow;
-      mCoreLoop.Sound     = mSoundDS;
-      mCoreLoop.Input     = mInputDI;
+      mCoreLoop.Sound     = mSound;
+      mCoreLoop.Input     = mInput;
       mCoreLoop.Resources = mResourcerer;
       
       // The window is shown before Loop so the splash screen has somewhere to be drawn.

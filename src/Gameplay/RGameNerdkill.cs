@@ -1189,7 +1189,7 @@ namespace Cyneren.Nerdkill.Gameplay
 
 			// Collect live Nerd locations for the nerd finder on the menu
 			// screen, and draw live nerds on the game screen.
-			ArrayList drawOnScreenI = new ArrayList(mNerdTable.Count);
+			ArrayList finderPoints = new ArrayList(mNerdTable.Count);
 
 			// The live count is rebuilt here each frame and drives IsFinished and the title.
 			mNbNerds = 0;
@@ -1200,7 +1200,7 @@ namespace Cyneren.Nerdkill.Gameplay
 					continue;
 
 				mNbNerds += 1;
-				drawOnScreenI.Add(new Point(n.Position.X / RGameConstants.NerdFinderScaleX,
+				finderPoints.Add(new Point(n.Position.X / RGameConstants.NerdFinderScaleX,
 					n.Position.Y / RGameConstants.NerdFinderScaleY));
 
 				// Dislay live nerds sprite
@@ -1228,7 +1228,7 @@ namespace Cyneren.Nerdkill.Gameplay
 			mContext.Render2D.DrawPoints(
 				RConstants.ScreenId.MenuScreen,
 				new Point(RGameConstants.NerdFinderX, RGameConstants.NerdFinderY),
-				drawOnScreenI,
+				finderPoints,
 				mContext.Resources.GetSprite(RConstants.SpriteId.NerdFinderPoint));
 			
 			// Draw mouse click effect, if any
