@@ -27,7 +27,7 @@ namespace Cyneren.Nerdkill.Platform.RPocketSound {
             if (mStream == null) {
                 return false;
             }
-            if (mStream.Length < 44) {
+            if (mStream.Length < RWaveOut.WF_OFFSET_DATA) {
                 // a WAV header is a minimum 44 bytes.
                 return false;
             }
